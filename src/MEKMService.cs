@@ -43,6 +43,7 @@ namespace MEKMService
                     configName = sr.ReadLine().Trim();
                 }
                 if (configName.Length > 0) ServiceName += " (" + configName + ")";
+                ServiceSettings.ConfigName = configName;
             }
             if (args.Length == 0)
             {
@@ -62,8 +63,8 @@ namespace MEKMService
                                 break;
                             case "en":
                                 {
-                                    CultureInfo.CurrentCulture = new CultureInfo("en-en", false);
-                                    CultureInfo.CurrentUICulture = new CultureInfo("en-en", false);
+                                    CultureInfo.CurrentCulture = new CultureInfo("en-us", false);
+                                    CultureInfo.CurrentUICulture = new CultureInfo("en-us", false);
                                 }
                                 break;
                         }

@@ -65,6 +65,7 @@ namespace MEKMService
         }
         public void WriteLn(System.Diagnostics.EventLogEntryType LogType, string str)
         {
+            WriteLn(LogType, str, (System.Exception)null);
         }
 
         public void WriteLn(System.Diagnostics.EventLogEntryType LogType, string str, MekmBackgroundServiceErrorEventArgs e)
