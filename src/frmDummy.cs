@@ -76,6 +76,19 @@ namespace MEKMService
 
         public void PopulateCarProduction(Chart chart1)
         {
+            double[,] production = {
+                { 0.62, 0.58, 0.71, 0.75, 0.80, 0.84, 0.78, 0.69, 0.88, 0.92, 0.86, 0.95 },   // Sedans
+                { 0.41, 0.45, 0.47, 0.52, 0.55, 0.50, 0.48, 0.44, 0.57, 0.61, 0.59, 0.63 },   // Vans
+                { 0.18, 0.22, 0.25, 0.21, 0.27, 0.30, 0.26, 0.24, 0.31, 0.33, 0.29, 0.35 } }; // Trucks
+            chart1.Data.Series = 3;
+            chart1.Data.Points = 12;
+            for (int series = 0; series < 3; series++)
+            {
+                for (int point = 0; point < 12; point++)
+                {
+                    chart1.Data[series, point] = production[series, point];
+                }
+            }
         }
     }
 }
