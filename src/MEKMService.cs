@@ -40,7 +40,7 @@ namespace MEKMService
             {
                 using (StreamReader sr = new StreamReader(configFile))
                 {
-                    configName = sr.ReadLine().Trim();
+                    configName = (sr.ReadLine() ?? "").Trim();
                 }
                 if (configName.Length > 0) ServiceName += " (" + configName + ")";
                 ServiceSettings.ConfigName = configName;
@@ -52,7 +52,7 @@ namespace MEKMService
                 {
                     using (StreamReader sr = new StreamReader(cfgTestLangFile))
                     {
-                        string sLang = sr.ReadLine().Trim().ToLowerInvariant();
+                        string sLang = (sr.ReadLine() ?? "").Trim().ToLowerInvariant();
                         switch (sLang)
                         {
                             case "de":
@@ -352,11 +352,12 @@ namespace MEKMService
             {
                 using (ServiceController sc = new ServiceController(this.serviceInstaller1.ServiceName))
                 {
-                    ManagementObject wmiService;
-                    wmiService = new ManagementObject("Win32_Service.Name='" + sc.ServiceName + "'");
-                    wmiService.Get();
+                    using (ManagementObject wmiService = new ManagementObject("Win32_Service.Name='" + sc.ServiceName + "'"))
+                    {
+                        wmiService.Get();
 
-                    return TruncValue(wmiService["PathName"].ToString());
+                        return TruncValue(wmiService["PathName"].ToString());
+                    }
                 }
             }
             catch

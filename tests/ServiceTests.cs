@@ -30,6 +30,23 @@ namespace MEKMService.Tests
                 Call(service, "OnStop");
             }
         }
+
+        [Fact]
+        public void MainTakesAnEmptyConfigFile()
+        {
+            MethodInfo main = typeof(MobileEasykeyService).Assembly.EntryPoint;
+            string configFile = Path.ChangeExtension(Path.GetFullPath(main.DeclaringType.Assembly.Location).ToLower(), "dat");
+            Directory.CreateDirectory(Path.GetDirectoryName(configFile));
+            File.WriteAllText(configFile, "");
+            try
+            {
+                main.Invoke(null, new object[] { new[] { "-none" } });
+            }
+            finally
+            {
+                File.Delete(configFile);
+            }
+        }
     }
 
     public class ServiceLoggerTests : IDisposable
