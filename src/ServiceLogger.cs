@@ -154,7 +154,7 @@ namespace MEKMService
             {
                 if (Directory.Exists(this.errorDirectory))
                 {
-                    using (StreamWriter stream = new StreamWriter(this.errorDirectory + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".txt"))
+                    using (StreamWriter stream = new StreamWriter(this.errorDirectory + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".txt", true))
                     {
                         stream.WriteLine(sb.ToString());
                         stream.Flush();

@@ -84,5 +84,16 @@ namespace MEKMService.Tests
             Assert.Equal(new[] { "2020-01-01-00-00-03.txt", "2020-01-01-00-00-04.txt", "2020-01-01-00-00-05.txt" },
                 Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f));
         }
+
+        [Fact]
+        public void TwoErrorsInOneSecondKeepBothReports()
+        {
+            ServiceLogger logger = new ServiceLogger("svc", "1.0", dir, 50);
+            logger.WriteEx(new Exception("first"));
+            logger.WriteEx(new Exception("second"));
+            string reports = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
+            Assert.Contains("first", reports);
+            Assert.Contains("second", reports);
+        }
     }
 }
