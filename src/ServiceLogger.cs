@@ -94,7 +94,7 @@ namespace MEKMService
         {
             lock (this.syncLogger)
             {
-                if (LogType == System.Diagnostics.EventLogEntryType.Error && e.Ex!=null)
+                if (LogType == System.Diagnostics.EventLogEntryType.Error && (e.Ex!=null || e.Trace!=null))
                 {
                     WriteErrorFile(str, e.Ex == null ? e.Trace : e.Ex.ToString());
                 }
