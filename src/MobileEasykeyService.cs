@@ -75,14 +75,14 @@ namespace MEKMService
             }
             catch (Exception exception)
             {
-                logger.WriteEx(exception);
+                logger?.WriteEx(exception);
                 try
                 {
                     MekmError.MekmErrorApi.ReportError(exception, 1, MekmError.ApiErrorTypes.Fatal, "service", MekmError.SourceCompanyTypes.Mekm);
                 }
                 catch (Exception exception2)
                 {
-                    logger.WriteEx(exception2);
+                    logger?.WriteEx(exception2);
                 }
                 this.ExitCode = 1;
                 throw;
