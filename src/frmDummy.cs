@@ -22,7 +22,8 @@ namespace MEKMService
             if (filename.EndsWith(".jpg", StringComparison.InvariantCultureIgnoreCase) || filename.EndsWith(".png",StringComparison.InvariantCultureIgnoreCase))
             {
                 // jpeg places black scaling bar, so first create bmp and then convert to jpeg!
-                string temp = System.IO.Path.GetTempFileName() + ".bmp";
+                string tempFile = System.IO.Path.GetTempFileName();
+                string temp = tempFile + ".bmp";
                 try
                 {
                     chart1.Export(ChartFX.WinForms.FileFormat.Bmp, temp);
@@ -43,6 +44,7 @@ namespace MEKMService
                     try
                     {
                         if (System.IO.File.Exists(temp)) System.IO.File.Delete(temp);
+                        System.IO.File.Delete(tempFile);
                     }
                     catch
                     {}
