@@ -27,9 +27,9 @@ namespace MEKMService
         {
             try
             {
-                ServicePointManager.SecurityProtocol = (SecurityProtocolType)16320;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
             }
-            catch (NotSupportedException exception)
+            catch (NotSupportedException)
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
