@@ -94,7 +94,7 @@ namespace MEKMService
             {
                 try
                 {
-                    ServiceControllerStatus ssss = controller.Status;
+                    ServiceControllerStatus status = controller.Status;
                 }
                 catch
                 {
