@@ -69,7 +69,7 @@ namespace MEKMService
                 }
                 else
                 {
-                    this.StartTimer = new Timer(new TimerCallback(backgroundService.Start), false, delay * 1000, -1);
+                    this.StartTimer = new Timer(new TimerCallback(backgroundService.Start), false, delay * 1000, Timeout.Infinite);
                     logger.WriteLn(System.Diagnostics.EventLogEntryType.Information, string.Format("Start delay {0} seconds", delay.ToString()));
                 }
             }
@@ -176,7 +176,7 @@ namespace MEKMService
                     logger.WriteLn(System.Diagnostics.EventLogEntryType.Information, "stopping");
                     if (this.StartTimer != null)
                     {
-                        this.StartTimer.Change(-1, -1);
+                        this.StartTimer.Change(Timeout.Infinite, Timeout.Infinite);
                         this.StartTimer.Dispose();
                         this.StartTimer = null;
                     }
