@@ -134,7 +134,7 @@ namespace MEKMService
             sb.AppendLine("---------------------------");
             sb.AppendLine(str.Replace("\r\n","\n").Replace("\n","\r\n"));
             sb.AppendLine("---------------------------");
-            if (ex != null) sb.AppendLine(ex.ToString());
+            if (ex != null) sb.AppendLine(ex);
             if (str2 != "" || ex2!=null)
             {
                 sb.AppendLine();
@@ -148,7 +148,7 @@ namespace MEKMService
                     sb.AppendLine(str2.Replace("\r\n","\n").Replace("\n","\r\n"));
                     sb.AppendLine("---------------------------");
                 }
-                if (ex2 != null) sb.AppendLine(ex2.ToString());
+                if (ex2 != null) sb.AppendLine(ex2);
             }
             try
             {
